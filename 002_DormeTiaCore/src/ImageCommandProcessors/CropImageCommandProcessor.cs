@@ -1,3 +1,4 @@
+using DormeTia.Core.Crop;
 using DormeTia.Core.ImageCommands;
 using SkiaSharp;
 

@@ -1,0 +1,7 @@
+namespace DormeTia.Core.ChannelExport;
+
+public enum ExportMode
+{
+    RGB,
+    CMYK
+}

@@ -1,0 +1,53 @@
+namespace DormeTia.Core.Curves;
+
+public static class CurveSimplifier
+{
+    /// <summary>
+    /// Drops the points that lie within the tolerance of the line through the points kept around
+    /// them; both ends are always kept.
+    /// </summary>
+    public static (int[] Input, int[] Output) Simplify(int[] input, int[] output, double tolerance)
+    {
+        if (input.Length < 3) return (input.ToArray(), output.ToArray());
+
+        var keep = new bool[input.Length];
+        keep[0] = keep[^1] = true;
+        MarkKept(input, output, 0, input.Length - 1, tolerance, keep);
+
+        var indices = Enumerable.Range(0, input.Length).Where(i => keep[i]).ToArray();
+        return (indices.Select(i => input[i]).ToArray(), indices.Select(i => output[i]).ToArray());
+    }
+
+    private static void MarkKept(int[] input, int[] output, int first, int last, double tolerance, bool[] keep)
+    {
+        var farthest = -1;
+        var farthestDistance = tolerance;
+
+        for (var i = first + 1; i < last; i++)
+        {
+            var distance = DistanceToLine(input[i], output[i], input[first], output[first], input[last], output[last]);
+            if (distance > farthestDistance)
+            {
+                farthestDistance = distance;
+                farthest = i;
+            }
+        }
+
+        if (farthest < 0) return;
+
+        keep[farthest] = true;
+        MarkKept(input, output, first, farthest, tolerance, keep);
+        MarkKept(input, output, farthest, last, tolerance, keep);
+    }
+
+    private static double DistanceToLine(double x, double y, double x1, double y1, double x2, double y2)
+    {
+        var dx = x2 - x1;
+        var dy = y2 - y1;
+        var length = Math.Sqrt(dx * dx + dy * dy);
+
+        return length == 0
+            ? Math.Sqrt((x - x1) * (x - x1) + (y - y1) * (y - y1))
+            : Math.Abs(dy * (x - x1) - dx * (y - y1)) / length;
+    }
+}

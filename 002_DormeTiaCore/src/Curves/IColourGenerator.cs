@@ -1,0 +1,6 @@
+namespace DormeTia.Core.Curves;
+
+public interface IColourGenerator
+{
+    Task<ColourGeneratorResult> GenerateColorFrom(DnsImage image);
+}

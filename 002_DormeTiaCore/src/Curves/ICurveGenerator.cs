@@ -1,0 +1,6 @@
+namespace DormeTia.Core.Curves;
+
+public interface ICurveGenerator
+{
+    Task<Curve> GenerateCurveFrom(DnsImage image);
+}

@@ -1,0 +1,6 @@
+namespace DormeTia.Core;
+
+public interface ICommandProcessor<in TCommand>
+{
+    DnsImage Process(TCommand command);
+}

@@ -1,0 +1,30 @@
+using System.Text.Json;
+
+namespace DormeTia.Core.IO;
+
+/// <summary>
+/// Keeps each value as a JSON file named after its key in the folder it is given.
+/// </summary>
+public class JsonDataRepository : IDataRepository
+{
+    private readonly string _folder;
+
+    public JsonDataRepository(string folder)
+    {
+        _folder = folder;
+    }
+
+    public T LoadData<T>(string key)
+    {
+        var path = GetPath(key);
+        return File.Exists(path) ? JsonSerializer.Deserialize<T>(File.ReadAllText(path)) : default;
+    }
+
+    public async Task SaveDataAsync<T>(T value, string key)
+    {
+        Directory.CreateDirectory(_folder);
+        await File.WriteAllTextAsync(GetPath(key), JsonSerializer.Serialize(value));
+    }
+
+    private string GetPath(string key) => Path.Combine(_folder, key + ".json");
+}

@@ -1,0 +1,3 @@
+namespace DormeTia.Core.ImageCommands;
+
+public class CreateRa4NegativeCommand(DnsImage dnsImage) : ImageCommand(dnsImage);

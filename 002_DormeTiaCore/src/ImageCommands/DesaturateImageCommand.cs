@@ -1,0 +1,3 @@
+namespace DormeTia.Core.ImageCommands;
+
+public class DesaturateImageCommand(DnsImage dnsImage) : ImageCommand(dnsImage);

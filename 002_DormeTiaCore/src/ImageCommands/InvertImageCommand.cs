@@ -1,0 +1,3 @@
+namespace DormeTia.Core.ImageCommands;
+
+public class InvertImageCommand(DnsImage dnsImage) : ImageCommand(dnsImage);
