@@ -3,9 +3,9 @@ namespace DormeTia.Core.Curves;
 public static class SplineInterpolation
 {
     /// <summary>
-    /// A 256-entry table from a natural cubic spline through the points ordered by input. Points
-    /// that share an input are merged into their mean output; the table is flat beyond the end
-    /// points and clamped to 0..255.
+    /// A 256-entry table from a monotone cubic spline (Fritsch–Carlson) through the points ordered
+    /// by input, so the curve never overshoots between its points. Points that share an input are
+    /// merged into their mean output; the table is flat beyond the end points and clamped to 0..255.
     /// </summary>
     public static byte[] CreateLUT(int[] input, int[] output)
     {
@@ -18,7 +18,7 @@ public static class SplineInterpolation
         var lut = new byte[256];
         if (points.Length == 0) return lut;
 
-        var secondDerivatives = GetSecondDerivatives(points);
+        var slopes = GetSlopes(points);
 
         var segment = 0;
         for (var x = 0; x < 256; x++)
@@ -39,10 +39,9 @@ public static class SplineInterpolation
                 var (x0, y0) = points[segment];
                 var (x1, y1) = points[segment + 1];
                 var h = x1 - x0;
-                var a = (x1 - x) / h;
-                var b = (x - x0) / h;
-                y = a * y0 + b * y1 + ((a * a * a - a) * secondDerivatives[segment] +
-                                       (b * b * b - b) * secondDerivatives[segment + 1]) * h * h / 6;
+                var t = (x - x0) / h;
+                y = (2 * t * t * t - 3 * t * t + 1) * y0 + (t * t * t - 2 * t * t + t) * h * slopes[segment] +
+                    (-2 * t * t * t + 3 * t * t) * y1 + (t * t * t - t * t) * h * slopes[segment + 1];
             }
 
             lut[x] = (byte)Math.Clamp(Math.Round(y), 0, 255);
@@ -52,30 +51,32 @@ public static class SplineInterpolation
     }
 
     /// <summary>
-    /// Solves the tridiagonal system of a natural spline, whose second derivative is 0 at both
-    /// ends.
+    /// The tangent at each point: zero where the curve turns, else a weighted harmonic mean of the
+    /// slopes on either side.
     /// </summary>
-    private static double[] GetSecondDerivatives((double X, double Y)[] points)
+    private static double[] GetSlopes((double X, double Y)[] points)
     {
         var n = points.Length;
-        var result = new double[n];
-        if (n < 3) return result;
+        var slopes = new double[n];
+        if (n < 2) return slopes;
 
-        var upper = new double[n];
+        var secants = new double[n - 1];
+        for (var i = 0; i < n - 1; i++)
+            secants[i] = (points[i + 1].Y - points[i].Y) / (points[i + 1].X - points[i].X);
+
+        slopes[0] = secants[0];
+        slopes[n - 1] = secants[n - 2];
         for (var i = 1; i < n - 1; i++)
         {
-            var sigma = (points[i].X - points[i - 1].X) / (points[i + 1].X - points[i - 1].X);
-            var p = sigma * result[i - 1] + 2;
-            result[i] = (sigma - 1) / p;
-            var slopeChange = (points[i + 1].Y - points[i].Y) / (points[i + 1].X - points[i].X) -
-                              (points[i].Y - points[i - 1].Y) / (points[i].X - points[i - 1].X);
-            upper[i] = (6 * slopeChange / (points[i + 1].X - points[i - 1].X) - sigma * upper[i - 1]) / p;
+            if (secants[i - 1] * secants[i] <= 0) continue;
+
+            var before = points[i].X - points[i - 1].X;
+            var after = points[i + 1].X - points[i].X;
+            var weightBefore = 2 * after + before;
+            var weightAfter = after + 2 * before;
+            slopes[i] = (weightBefore + weightAfter) / (weightBefore / secants[i - 1] + weightAfter / secants[i]);
         }
 
-        result[n - 1] = 0;
-        for (var i = n - 2; i >= 0; i--)
-            result[i] = result[i] * result[i + 1] + upper[i];
-
-        return result;
+        return slopes;
     }
 }
