@@ -49,7 +49,8 @@ public class AboutWindowViewModel : ConfirmViewModelBase
         {
             using var client = new HttpClient();
             // The feed is expected to be JSON matching Models.Version with four numeric parts.
-            var request = new HttpRequestMessage(HttpMethod.Get, "https://updates.example/appcast.json");
+            var request = new HttpRequestMessage(HttpMethod.Get,
+                Environment.GetEnvironmentVariable("DORMETIA_UPDATE_FEED") ?? "https://updates.example/appcast.json");
             var response = await client.SendAsync(request);
 
             // A non-success status leaves the "checking" message in place, since only the catch

@@ -17,7 +17,7 @@ public partial class UpdateWindow : Window
     /// </summary>
     private async void Update_OnClick(object? sender, RoutedEventArgs e)
     {
-        var uri = new Uri("https://updates.example/download");
+        var uri = new Uri(Environment.GetEnvironmentVariable("DORMETIA_DOWNLOAD_URL") ?? "https://updates.example/download");
         await Launcher.LaunchUriAsync(uri);
     }
     private void Close(object? sender, RoutedEventArgs e)
