@@ -4,7 +4,9 @@ public static class CurveSimplifier
 {
     /// <summary>
     /// Drops the points that lie within the tolerance of the line through the points kept around
-    /// them; both ends are always kept.
+    /// them; both ends are always kept. Since a curve is drawn as a spline through its points, points
+    /// are then put back where that spline strays from the one through all the points by more than
+    /// the tolerance (and a level of rounding).
     /// </summary>
     public static (int[] Input, int[] Output) Simplify(int[] input, int[] output, double tolerance)
     {
@@ -14,8 +16,20 @@ public static class CurveSimplifier
         keep[0] = keep[^1] = true;
         MarkKept(input, output, 0, input.Length - 1, tolerance, keep);
 
-        var indices = Enumerable.Range(0, input.Length).Where(i => keep[i]).ToArray();
-        return (indices.Select(i => input[i]).ToArray(), indices.Select(i => output[i]).ToArray());
+        var target = SplineInterpolation.CreateLUT(input, output);
+        while (true)
+        {
+            var indices = Enumerable.Range(0, input.Length).Where(i => keep[i]).ToArray();
+            var (keptInput, keptOutput) = (indices.Select(i => input[i]).ToArray(), indices.Select(i => output[i]).ToArray());
+            var lut = SplineInterpolation.CreateLUT(keptInput, keptOutput);
+            var worst = Enumerable.Range(0, 256).MaxBy(x => Math.Abs(lut[x] - target[x]));
+            var dropped = Enumerable.Range(0, input.Length).Where(i => !keep[i]).ToArray();
+
+            if (Math.Abs(lut[worst] - target[worst]) <= tolerance + 1 || dropped.Length == 0)
+                return (keptInput, keptOutput);
+
+            keep[dropped.MinBy(i => Math.Abs(input[i] - worst))] = true;
+        }
     }
 
     private static void MarkKept(int[] input, int[] output, int first, int last, double tolerance, bool[] keep)
