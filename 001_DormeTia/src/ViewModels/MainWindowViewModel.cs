@@ -254,7 +254,8 @@ public class MainWindowViewModel : ViewModelBase
 
     private Task Levels() => WithImage(async image =>
     {
-        var viewModel = new LevelsViewModel(_commandBus, image);
+        var preview = await CreatePreview(image);
+        var viewModel = new LevelsViewModel(_commandBus, preview);
         await _dialogService.ShowDialogAsync(viewModel);
         if (viewModel.IsConfirmed)
             await RunCommandAsync(LocalizationManager.Instance["Menu_Levels"], typeof(LevelsCommand),
@@ -263,7 +264,8 @@ public class MainWindowViewModel : ViewModelBase
 
     private Task ContrastBrightness() => WithImage(async image =>
     {
-        var viewModel = new ContrastBrightnessViewModel(_commandBus, image);
+        var preview = await CreatePreview(image);
+        var viewModel = new ContrastBrightnessViewModel(_commandBus, preview);
         await _dialogService.ShowDialogAsync(viewModel);
         if (viewModel.IsConfirmed)
             await RunCommandAsync(LocalizationManager.Instance["Menu_ContrastBrightness"], typeof(ContrastCommand),
@@ -272,7 +274,8 @@ public class MainWindowViewModel : ViewModelBase
 
     private Task Border() => WithImage(async image =>
     {
-        var viewModel = new BorderViewModel(_commandBus, image, SelectedColor);
+        var preview = await CreatePreview(image);
+        var viewModel = new BorderViewModel(_commandBus, preview, SelectedColor);
         await _dialogService.ShowDialogAsync(viewModel);
         if (viewModel.IsConfirmed && viewModel.BorderPercentage is > 0)
             await RunCommandAsync(LocalizationManager.Instance["Menu_Border"], typeof(AddBorderCommand),
@@ -281,7 +284,8 @@ public class MainWindowViewModel : ViewModelBase
 
     private Task Curves() => WithImage(async image =>
     {
-        var viewModel = new CurvesWindowViewModel(_curvesProvider, _commandBus, image);
+        var preview = await CreatePreview(image);
+        var viewModel = new CurvesWindowViewModel(_curvesProvider, _commandBus, preview);
         await _dialogService.ShowDialogAsync(viewModel);
         if (viewModel.IsConfirmed)
             await RunCommandAsync(LocalizationManager.Instance["Menu_Curves"], typeof(CurveImageCommand), null,
@@ -296,7 +300,8 @@ public class MainWindowViewModel : ViewModelBase
             curve = await RunInBackground(LocalizationManager.Instance["Menu_CurveFromChart"],
                 () => _curveGenerator.GenerateCurveFrom(chart));
 
-        var viewModel = new CurvesWindowViewModel(_curvesProvider, _commandBus, image, curve);
+        var preview = await CreatePreview(image);
+        var viewModel = new CurvesWindowViewModel(_curvesProvider, _commandBus, preview, curve);
         await _dialogService.ShowDialogAsync(viewModel);
         if (viewModel.IsConfirmed)
             await _curvesProvider.SaveCurve(new Curve(Guid.NewGuid(), viewModel.CustomCurveName,
@@ -343,6 +348,16 @@ public class MainWindowViewModel : ViewModelBase
             if (file is not null) await Save(viewModel.CurrentChannels[i], file);
         }
     });
+
+    /// <summary>
+    /// A copy small enough for the dialogs' live previews, which re-render it on every change.
+    /// </summary>
+    private async Task<DnsImage> CreatePreview(DnsImage image)
+    {
+        var scale = Math.Min(1, 300.0 / Math.Max(image.Width, image.Height));
+        return await _commandBus.Process(new ResizeImageCommand(image.CloneWithNewMat(image.Mat),
+            Math.Max(1, (int)(image.Width * scale)), Math.Max(1, (int)(image.Height * scale))));
+    }
 
     private async Task CreatePreset()
     {
