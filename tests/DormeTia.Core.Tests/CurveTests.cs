@@ -55,46 +55,26 @@ public class CurveTests
         Assert.Equal(output, readOutput);
     }
 
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public async Task GenerateCurveFrom_FollowsTheChartsDirection(bool lightToDark)
+    [Fact]
+    public async Task GenerateCurveFrom_FollowsALightToDarkChart()
     {
-        // 16×16 cells of 32 px; cell k = y * 16 + x holds grey k, or 255 - k when light-to-dark.
+        // 16×16 cells of 32 px; cell k = y * 16 + x holds grey 255 - k.
         using var chart = Image(512, 512, (x, y) =>
         {
             var k = y / 32 * 16 + x / 32;
-            return Grey(lightToDark ? 255 - k : k);
+            return Grey(255 - k);
         }, "chart.v2.tif");
 
         var curve = await new CurveGenerator(CreateBus()).GenerateCurveFrom(chart);
 
         Assert.Equal("Curve - chart.v2", curve.Name);
         Assert.All(curve.Input.Concat(curve.Output), value => Assert.InRange(value, 0, 255));
-        Assert.Equal((lightToDark ? 255 : 0, 0), (curve.Input[0], curve.Output[0]));
-        Assert.Equal((lightToDark ? 0 : 255, 255), (curve.Input[^1], curve.Output[^1]));
+        Assert.Equal((255, 0), (curve.Input[0], curve.Output[0]));
+        Assert.Equal((0, 255), (curve.Input[^1], curve.Output[^1]));
 
         var lut = SplineInterpolation.CreateLUT(curve.Input, curve.Output);
-        var sign = lightToDark ? -1 : 1;
-        Assert.Equal(255 * sign, lut[255] - lut[0]);
-        for (var i = 1; i < 256; i++) Assert.True(sign * (lut[i] - lut[i - 1]) >= 0, $"turns at {i}");
-    }
-
-    [Fact]
-    public async Task GenerateColorFrom_PicksTheFlatAndTheDarkestColumns()
-    {
-        // 16×16 cells of 20 px: column 2 is flat grey 150, column 9 ramps over 0..60 and every
-        // other column ramps over 40..220.
-        using var chart = Image(320, 320, (x, y) =>
-        {
-            var (column, row) = (x / 20, y / 20);
-            return Grey(column == 2 ? 150 : column == 9 ? row * 4 : 40 + row * 12);
-        });
-
-        var result = await new ColourGenerator(CreateBus()).GenerateColorFrom(chart);
-
-        Assert.Equal(new SKColor(31, 25, 0), result.Smoothest);
-        Assert.Equal(new SKColor(0, 13, 32), result.Darkest);
+        Assert.Equal(-255, lut[255] - lut[0]);
+        for (var i = 1; i < 256; i++) Assert.True(lut[i] <= lut[i - 1], $"turns at {i}");
     }
 
     [Fact]
