@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using DormeTia.Core;
 using DormeTia.Core.ImageCommands;
 using DormeTia.Core.IO;
 using DormeTia.Models;
+using Newtonsoft.Json.Linq;
 using SkiaSharp;
 
 namespace DormeTia.Services;
@@ -17,16 +15,10 @@ namespace DormeTia.Services;
 /// Keeps one preset collection, read from the repository on first use; creating or deleting saves
 /// the whole collection. Each step is stored as its command's full type name and its parameters as
 /// JSON; on load every parameter is read back as the type of the matching argument of the
-/// command's constructor (DnsImage first, then one argument per parameter). A stored preset with
-/// a step that can no longer be rebuilt is left out.
+/// command's constructor (DnsImage first, then one argument per parameter).
 /// </summary>
 public class PresetService(IDataRepository dataRepository) : IPresetService
 {
-    private static readonly JsonSerializerOptions ParameterOptions = new()
-    {
-        NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals
-    };
-
     private ObservableCollection<Preset>? _presets;
 
     public ObservableCollection<Preset> LoadPresets()
@@ -34,7 +26,7 @@ public class PresetService(IDataRepository dataRepository) : IPresetService
         if (_presets is null)
         {
             var stored = dataRepository.LoadData<List<StoredPreset>>(DataStorageKeys.Presets) ?? [];
-            _presets = new ObservableCollection<Preset>(stored.Select(Restore).Where(p => p is not null));
+            _presets = new ObservableCollection<Preset>(stored.Select(Restore));
         }
 
         return _presets;
@@ -72,86 +64,49 @@ public class PresetService(IDataRepository dataRepository) : IPresetService
         Commands = preset.Commands.Select(c => new StoredCommand
         {
             Name = c.Name,
-            CommandType = c.PresetCommand.CommandType?.FullName,
+            CommandType = c.PresetCommand.CommandType.FullName,
             Parameters = c.PresetCommand.CommandParams?.Select(StoreParameter).ToList()
         }).ToList()
     };
 
-    private static JsonElement StoreParameter(object? value) => value switch
+    private static JToken StoreParameter(object? value) => value switch
     {
-        null => JsonSerializer.SerializeToElement<object?>(null),
+        null => JValue.CreateNull(),
         // SKColor has no settable properties, so it is kept as its ARGB value.
-        SKColor colour => JsonSerializer.SerializeToElement((uint)colour),
-        _ => JsonSerializer.SerializeToElement(value, value.GetType(), ParameterOptions)
+        SKColor colour => new JValue((uint)colour),
+        _ => JToken.FromObject(value)
     };
 
-    private static Preset? Restore(StoredPreset stored)
-    {
-        var commands = new List<PresetCommandDisplay>();
-        foreach (var storedCommand in stored.Commands ?? [])
+    private static Preset Restore(StoredPreset stored) =>
+        new(stored.Name, stored.Commands.Select(c => new PresetCommandDisplay(c.Name, RestoreCommand(c))).ToList())
         {
-            var command = RestoreCommand(storedCommand);
-            if (command is null)
-            {
-                return null;
-            }
+            Id = stored.Id
+        };
 
-            commands.Add(new PresetCommandDisplay(storedCommand.Name, command));
-        }
-
-        return new Preset(stored.Name, commands) { Id = stored.Id };
-    }
-
-    private static PresetCommand? RestoreCommand(StoredCommand stored)
+    private static PresetCommand RestoreCommand(StoredCommand stored)
     {
-        var commandType = string.IsNullOrEmpty(stored.CommandType)
-            ? null
-            : typeof(ImageCommand).Assembly.GetType(stored.CommandType, throwOnError: false);
-        if (commandType is null || commandType.IsAbstract || !typeof(ImageCommand).IsAssignableFrom(commandType))
-        {
-            return null;
-        }
-
+        var commandType = typeof(ImageCommand).Assembly.GetType(stored.CommandType);
         if (stored.Parameters is null)
         {
             return new PresetCommand(commandType, null);
         }
 
-        var constructorParameters = commandType.GetConstructors()
-            .Select(c => c.GetParameters())
-            .FirstOrDefault(p => p.Length == stored.Parameters.Count + 1 && p[0].ParameterType == typeof(DnsImage));
-        if (constructorParameters is null)
-        {
-            return null;
-        }
-
-        try
-        {
-            var parameters = stored.Parameters
-                .Select((element, i) => RestoreParameter(element, constructorParameters[i + 1].ParameterType))
-                .ToArray();
-            return new PresetCommand(commandType, parameters);
-        }
-        catch (Exception e) when (e is JsonException or InvalidOperationException or NotSupportedException
-                                      or FormatException)
-        {
-            return null;
-        }
+        var constructorParameters = commandType.GetConstructors()[0].GetParameters();
+        return new PresetCommand(commandType, stored.Parameters
+            .Select((token, i) => RestoreParameter(token, constructorParameters[i + 1].ParameterType))
+            .ToArray());
     }
 
-    private static object? RestoreParameter(JsonElement element, Type type)
+    private static object? RestoreParameter(JToken? token, Type type)
     {
-        if (element.ValueKind is JsonValueKind.Null or JsonValueKind.Undefined)
+        if (token is null || token.Type == JTokenType.Null)
         {
             return null;
         }
 
-        if ((Nullable.GetUnderlyingType(type) ?? type) == typeof(SKColor))
-        {
-            return new SKColor(element.GetUInt32());
-        }
-
-        return element.Deserialize(type, ParameterOptions);
+        return (Nullable.GetUnderlyingType(type) ?? type) == typeof(SKColor)
+            ? new SKColor(token.ToObject<uint>())
+            : token.ToObject(type);
     }
 
     private sealed class StoredPreset
@@ -165,6 +120,6 @@ public class PresetService(IDataRepository dataRepository) : IPresetService
     {
         public string Name { get; set; }
         public string CommandType { get; set; }
-        public List<JsonElement>? Parameters { get; set; }
+        public List<JToken>? Parameters { get; set; }
     }
 }

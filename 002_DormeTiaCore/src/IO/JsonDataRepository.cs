@@ -1,4 +1,4 @@
-using System.Text.Json;
+using Newtonsoft.Json;
 
 namespace DormeTia.Core.IO;
 
@@ -17,13 +17,13 @@ public class JsonDataRepository : IDataRepository
     public T LoadData<T>(string key)
     {
         var path = GetPath(key);
-        return File.Exists(path) ? JsonSerializer.Deserialize<T>(File.ReadAllText(path)) : default;
+        return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) : default;
     }
 
     public async Task SaveDataAsync<T>(T value, string key)
     {
         Directory.CreateDirectory(_folder);
-        await File.WriteAllTextAsync(GetPath(key), JsonSerializer.Serialize(value));
+        await File.WriteAllTextAsync(GetPath(key), JsonConvert.SerializeObject(value));
     }
 
     private string GetPath(string key) => Path.Combine(_folder, key + ".json");
