@@ -23,7 +23,8 @@ public partial class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var dataFolder = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DormeTia");
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
+                    Environment.SpecialFolderOption.Create), "DormeTia");
             desktop.MainWindow = CreateMainWindow(dataFolder,
                 Environment.GetEnvironmentVariable("DORMETIA_LICENCE_SERVER"));
         }
@@ -33,7 +34,8 @@ public partial class App : Application
 
     /// <summary>
     /// Creates the program's services over the data folder and joins them to the main window.
-    /// Without a stored activation the activation window opens over the main window once it shows.
+    /// Unless the licence server grants the kept activation again, the activation window opens over
+    /// the main window once it shows.
     /// </summary>
     public static MainWindow CreateMainWindow(string dataFolder, string? licenceServer)
     {
@@ -66,7 +68,7 @@ public partial class App : Application
         viewModel.StorageProvider = mainWindow.StorageProvider;
         mainWindow.Opened += async (_, _) =>
         {
-            if (licenseVerifier.IsActivated) return;
+            if (await licenseVerifier.VerifyStoredActivationAsync()) return;
 
             await new ActivationWindow { DataContext = new ActivationWindowViewModel(licenseVerifier) }
                 .ShowDialog(mainWindow);

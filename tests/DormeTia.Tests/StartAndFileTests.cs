@@ -1,6 +1,5 @@
 using Avalonia.Headless.XUnit;
-using DormeTia.Core.IO;
-using DormeTia.Licencing;
+using DormeTia.Services;
 using DormeTia.ViewModels;
 using DormeTia.Views;
 using SkiaSharp;
@@ -43,13 +42,15 @@ public class StartAndFileTests
 
         Assert.Equal("There was a problem activating DormeTia", viewModel.ActivationError);
         Assert.True(activation.IsVisible);
-        Assert.False(new LicenseVerifier(new JsonDataRepository(program.DataFolder), LicenceServer).IsActivated);
+        Assert.False(File.Exists(Path.Combine(program.DataFolder, "Activation.json")));
     }
 
     [AvaloniaFact]
-    public async Task Evaluate_ShowsAPersistentNoticeAndWatermarksSavedImages()
+    public async Task Evaluate_ShowsAPersistentNoticeAndWatermarksSavedImages_AlsoWithAHandWrittenActivation()
     {
-        using var program = await StartEvaluating();
+        var dataFolder = TempFolder();
+        await File.WriteAllTextAsync(Path.Combine(dataFolder, "Activation.json"), """{"Email":"x","Key":"y"}""");
+        using var program = await StartEvaluating(dataFolder);
         Assert.Contains(program.ViewModel.Notifications, notification => notification.IsPersistent);
 
         await program.Open(200, 100, (_, _) => SKColors.Black);
@@ -110,7 +111,7 @@ public class StartAndFileTests
     }
 
     [AvaloniaFact]
-    public async Task ImageInfo_ListsTheSizeAndTheMetadataLines()
+    public async Task ImageInfo_ListsTheSizeAndColourSpace_AndNoExifLineForAPng()
     {
         using var program = await StartEvaluating();
         await program.Open(80, 60, Stripes);

@@ -1,34 +1,39 @@
 using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
+using System.Text;
 using DormeTia.Core.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace DormeTia.Licencing;
 
 /// <summary>
-/// Asks the licence server to activate an e-mail and key, and remembers an activation it granted.
-/// Nothing is granted locally: without a server address activation always fails.
+/// Asks the licence server to activate an e-mail and key, and keeps the e-mail and key it granted.
+/// The program counts as activated only after the server grants in this run: at start the kept
+/// e-mail and key are sent again with the same request, and a stored file alone activates nothing.
+/// Without a server address activation always fails.
 /// </summary>
 public class LicenseVerifier(IDataRepository dataRepository, string? serverAddress)
 {
     private static readonly HttpClient HttpClient = new() { Timeout = TimeSpan.FromSeconds(10) };
 
     /// <summary>
-    /// True only when an activation granted by the server is stored.
+    /// True only once the server has granted an activation in this run.
     /// </summary>
-    public bool IsActivated
+    public bool IsActivated { get; private set; }
+
+    /// <summary>
+    /// Asks the server again with the kept e-mail and key; false when none are kept.
+    /// </summary>
+    public async Task<bool> VerifyStoredActivationAsync()
     {
-        get
+        try
         {
-            try
-            {
-                return !string.IsNullOrWhiteSpace(
-                    dataRepository.LoadData<ActivationRecord>(DataStorageKeys.Activation)?.Email);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            var stored = dataRepository.LoadData<ActivationRecord>(DataStorageKeys.Activation);
+            return stored is not null && await TryActivateAsync(stored.Email, stored.Key);
+        }
+        catch (Exception)
+        {
+            return false;
         }
     }
 
@@ -42,18 +47,16 @@ public class LicenseVerifier(IDataRepository dataRepository, string? serverAddre
 
         try
         {
-            using var response = await HttpClient.PostAsJsonAsync(
-                $"{serverAddress.Trim().TrimEnd('/')}/activate", new { email, key = licenceKey });
+            using var content = new StringContent(JsonConvert.SerializeObject(new { email, key = licenceKey }),
+                Encoding.UTF8, "application/json");
+            using var response = await HttpClient.PostAsync($"{serverAddress.Trim().TrimEnd('/')}/activate", content);
             if (!response.IsSuccessStatusCode) return false;
 
-            using var body = JsonDocument.Parse(await response.Content.ReadAsStringAsync());
-            if (body.RootElement.ValueKind != JsonValueKind.Object
-                || !body.RootElement.TryGetProperty("activated", out var activated)
-                || activated.ValueKind != JsonValueKind.True)
-                return false;
+            var activated = JObject.Parse(await response.Content.ReadAsStringAsync())["activated"];
+            if (activated?.Type != JTokenType.Boolean || !(bool)activated) return false;
 
-            await dataRepository.SaveDataAsync(new ActivationRecord(email, DateTime.UtcNow),
-                DataStorageKeys.Activation);
+            IsActivated = true;
+            await dataRepository.SaveDataAsync(new ActivationRecord(email, licenceKey), DataStorageKeys.Activation);
             return true;
         }
         catch (Exception)
@@ -62,5 +65,5 @@ public class LicenseVerifier(IDataRepository dataRepository, string? serverAddre
         }
     }
 
-    private sealed record ActivationRecord(string Email, DateTime GrantedOn);
+    private sealed record ActivationRecord(string Email, string Key);
 }
