@@ -123,6 +123,8 @@ public class StartAndFileTests
         await info;
 
         Assert.Contains(viewModel.GeneralData, line => line.Contains("80"));
+        Assert.Contains(viewModel.GeneralData, line => line.Contains("sRGB"));
+        Assert.Equal([LocalizationManager.Instance["Info_NoExif"]], viewModel.Metadata);
         Assert.Equal(5, viewModel.GeneralData.Count);
         Assert.DoesNotContain(viewModel.GeneralData.Concat(viewModel.Metadata), line => line.Contains('!'));
     }

@@ -2,6 +2,7 @@ using Avalonia.Platform.Storage;
 using DormeTia.Core;
 using DormeTia.Licencing;
 using MetadataExtractor;
+using MetadataExtractor.Formats.Exif;
 using SkiaSharp;
 
 namespace DormeTia.IO;
@@ -15,7 +16,7 @@ public class FileManager(LicenseVerifier licenseVerifier, params IFileConverter[
     private const string WatermarkText = "DormeTia evaluation";
 
     private static readonly string[] KnownFileTypes =
-        [".png", ".jpg", ".jpeg", ".bmp", ".gif", ".webp", ".ico", ".wbmp", ".tif", ".tiff", ".heic", ".heif", ".avif"];
+        [".png", ".jpg", ".jpeg", ".bmp", ".gif", ".webp", ".ico", ".wbmp"];
 
     public string[] OpenFileTypes { get; } = KnownFileTypes
         .Where(fileType => converters.Any(converter => converter.CanConvert(fileType)))
@@ -67,14 +68,14 @@ public class FileManager(LicenseVerifier licenseVerifier, params IFileConverter[
     }
 
     /// <summary>
-    /// Every tag of every metadata directory; metadata that cannot be read gives an empty result.
+    /// Every tag of the EXIF directories; metadata that cannot be read gives an empty result.
     /// </summary>
     private static Dictionary<string, string> ReadMetadata(string path)
     {
         var metadata = new Dictionary<string, string>();
         try
         {
-            foreach (var directory in ImageMetadataReader.ReadMetadata(path))
+            foreach (var directory in ImageMetadataReader.ReadMetadata(path).OfType<ExifDirectoryBase>())
                 foreach (var tag in directory.Tags)
                     metadata[$"{directory.Name} - {tag.Name}"] = tag.Description ?? string.Empty;
         }

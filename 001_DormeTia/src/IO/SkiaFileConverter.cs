@@ -18,21 +18,16 @@ public class SkiaFileConverter : IFileConverter
     {
         if (!File.Exists(path)) throw new FileNotFoundException($"The file {path} does not exist.", path);
 
-        var bitmap = SKBitmap.Decode(path)
-                     ?? throw new InvalidDataException($"The file {Path.GetFileName(path)} is not a readable image.");
-        if (bitmap.ColorType == SKColorType.Bgra8888 && bitmap.AlphaType == SKAlphaType.Premul) return bitmap;
-
-        using (bitmap)
+        using var codec = SKCodec.Create(path)
+                          ?? throw new InvalidDataException($"The file {Path.GetFileName(path)} is not a readable image.");
+        // The decoded colour space is kept, so the image's information can name it.
+        var info = codec.Info.WithColorType(SKColorType.Bgra8888).WithAlphaType(SKAlphaType.Premul);
+        var bitmap = new SKBitmap(info);
+        if (codec.GetPixels(info, bitmap.GetPixels()) is not (SKCodecResult.Success or SKCodecResult.IncompleteInput))
         {
-            var converted = new SKBitmap(bitmap.Width, bitmap.Height, SKColorType.Bgra8888, SKAlphaType.Premul);
-            using var source = bitmap.PeekPixels();
-            using var target = converted.PeekPixels();
-            if (source is null || target is null || !source.ReadPixels(target))
-            {
-                converted.Dispose();
-                throw new InvalidDataException($"The file {Path.GetFileName(path)} could not be converted.");
-            }
-            return converted;
+            bitmap.Dispose();
+            throw new InvalidDataException($"The file {Path.GetFileName(path)} could not be converted.");
         }
+        return bitmap;
     });
 }
