@@ -188,7 +188,7 @@ public class EditingTests
     }
 
     [AvaloniaFact]
-    public async Task Resize_Cancelled_ChangesNothing()
+    public async Task Resize_CancelledOrToNothing_ChangesNothing()
     {
         using var program = await StartWithQuadrants();
         var shown = program.Shown;
@@ -197,6 +197,12 @@ public class EditingTests
             vm.Width = 50;
             return Task.CompletedTask;
         }, confirm: false);
+        await program.RunDialog<ResizeWindowViewModel>(program.ViewModel.ResizeCommand, vm =>
+        {
+            vm.Width = 0;
+            Assert.Equal(0, vm.PixelHeight);
+            return Task.CompletedTask;
+        });
 
         Assert.Same(shown, program.Shown);
         Assert.Equal((200, 100), (shown.Width, shown.Height));

@@ -247,7 +247,7 @@ public class MainWindowViewModel : ViewModelBase
     {
         var viewModel = new ResizeWindowViewModel(image.Width, image.Height);
         await _dialogService.ShowDialogAsync(viewModel);
-        if (viewModel.IsConfirmed)
+        if (viewModel.IsConfirmed && viewModel.PixelWidth > 0 && viewModel.PixelHeight > 0)
             await RunCommandAsync(LocalizationManager.Instance["Menu_Resize"], typeof(ResizeImageCommand),
                 viewModel.PixelWidth, viewModel.PixelHeight, viewModel.Anchor);
     });
