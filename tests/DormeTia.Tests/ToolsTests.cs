@@ -201,23 +201,25 @@ public class ToolsTests
     }
 
     /// <summary>
-    /// Points the update feed at a local server that answers every request with the version.
+    /// Points the update feed at a local server that answers every request with the version, or
+    /// with 404 without one.
     /// </summary>
-    private static HttpListener ServeFeed(System.Version version)
+    private static HttpListener ServeFeed(System.Version version = null)
     {
         var listener = new HttpListener();
         var address = $"http://localhost:{FreePort()}/";
         listener.Prefixes.Add(address);
         listener.Start();
         Environment.SetEnvironmentVariable("DORMETIA_UPDATE_FEED", address);
-        var body = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(
+        var body = version is null ? null : Encoding.UTF8.GetBytes(JsonSerializer.Serialize(
             new { version.Major, version.Minor, version.Build, version.Revision }));
         _ = Task.Run(async () =>
         {
             while (listener.IsListening)
             {
                 var context = await listener.GetContextAsync();
-                await context.Response.OutputStream.WriteAsync(body);
+                if (body is null) context.Response.StatusCode = 404;
+                else await context.Response.OutputStream.WriteAsync(body);
                 context.Response.Close();
             }
         });
@@ -241,6 +243,9 @@ public class ToolsTests
             Environment.SetEnvironmentVariable("DORMETIA_UPDATE_FEED", $"http://localhost:{FreePort()}/");
             await Run(vm.CheckForUpdateCommand);
             Assert.Equal((L("About_UpdateError"), false), (vm.UpdateMessage, vm.IsDownload));
+            using (ServeFeed())
+                await Run(vm.CheckForUpdateCommand);
+            Assert.Equal(L("About_UpdateError"), vm.UpdateMessage);
             using (ServeFeed(new System.Version(0, 1, 0, 0)))
                 await Run(vm.CheckForUpdateCommand);
             Assert.Equal((L("About_LatestVersion"), false), (vm.UpdateMessage, vm.IsDownload));

@@ -53,8 +53,7 @@ public class AboutWindowViewModel : ConfirmViewModelBase
                 Environment.GetEnvironmentVariable("DORMETIA_UPDATE_FEED") ?? "https://updates.example/appcast.json");
             var response = await client.SendAsync(request);
 
-            // A non-success status leaves the "checking" message in place, since only the catch
-            // and the null branch set an error.
+            // A non-success status shows the error, as the catch and the null branch do.
             if (response.IsSuccessStatusCode)
             {
                 var version = JsonConvert.DeserializeObject<Models.Version>(await response.Content.ReadAsStringAsync());
@@ -75,6 +74,10 @@ public class AboutWindowViewModel : ConfirmViewModelBase
                 {
                     UpdateMessage = LocalizationManager.Instance["About_UpdateError"];
                 }
+            }
+            else
+            {
+                UpdateMessage = LocalizationManager.Instance["About_UpdateError"];
             }
         }
         catch (Exception)
