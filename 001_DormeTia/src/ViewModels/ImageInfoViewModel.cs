@@ -23,7 +23,7 @@ public class ImageInfoViewModel : ConfirmViewModelBase
             string.Format(LocalizationManager.Instance["Info_Height"], _currentImage?.Height ?? 0),
             string.Format(LocalizationManager.Instance["Info_Width"], _currentImage?.Width ?? 0),
             string.Format(LocalizationManager.Instance["Info_ColorSpace"],
-                _currentImage?.Mat.ColorSpace is { } colorSpace ? colorSpace.IsSrgb ? "sRGB" : "ICC" : "N/A"),
+                _currentImage?.Mat.ColorSpace is { } colorSpace ? colorSpace.IsSrgb ? "sRGB" : "Custom" : "N/A"),
             string.Format(LocalizationManager.Instance["Info_Format"], _currentImage?.Mat.ColorType.ToString() ?? "N/A"),
             string.Format(LocalizationManager.Instance["Info_BitDepth"], (_currentImage?.Mat.BytesPerPixel ?? 0) * 8)
         ];
