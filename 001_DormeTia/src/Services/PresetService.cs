@@ -97,9 +97,9 @@ public class PresetService(IDataRepository dataRepository) : IPresetService
             .ToArray());
     }
 
-    private static object? RestoreParameter(JToken? token, Type type)
+    private static object? RestoreParameter(JToken token, Type type)
     {
-        if (token is null || token.Type == JTokenType.Null)
+        if (token.Type == JTokenType.Null)
         {
             return null;
         }
