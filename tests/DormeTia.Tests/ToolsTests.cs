@@ -88,13 +88,13 @@ public class ToolsTests
         await program.Open(256, 256, (x, y) => Grey((x / 16) switch
         {
             5 => 128,
-            12 => y / 16 * 2,
+            13 => y / 16 * 2,
             _ => 100 + y / 16 * 9
         }), "tint chart.png");
 
         await program.RunDialog<CalibrateColourViewModel>(program.ViewModel.ColourFromChartCommand);
 
-        Assert.Equal(new[] { Color.FromRgb(0, 31, 0), Color.FromRgb(25, 0, 30) }, Colours(program));
+        Assert.Equal(new[] { Color.FromRgb(0, 31, 0), Color.FromRgb(30, 0, 24) }, Colours(program));
     }
 
     [AvaloniaFact]

@@ -22,7 +22,7 @@ public class ColourGenerator : IColourGenerator
         { 11, new SKColor(0, 1, 31, 255) },
         { 12, new SKColor(11, 0, 30, 255) },
         { 13, new SKColor(25, 0, 30, 255) },
-        { 14, new SKColor(0, 24, 30, 255) },
+        { 14, new SKColor(30, 0, 24, 255) },
         { 15, new SKColor(32, 0, 13, 255) },
         { 16, new SKColor(0, 0, 0, 255) }
     };
