@@ -73,6 +73,10 @@ public class BorderViewModel : ConfirmViewModelBase
         using var copy = _basePreviewImage.CloneWithNewMat(_basePreviewImage.Mat);
         using var newPreview =
             await _commandBus.Process(new AddBorderCommand(copy, _borderPercentage.Value, _selectedColor.ToSkColor()));
-        PreviewImage = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        var preview = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        // The replaced preview is disposed once the new one is shown, since nothing else holds it.
+        var oldPreview = PreviewImage;
+        PreviewImage = preview;
+        oldPreview.Dispose();
     }
 }

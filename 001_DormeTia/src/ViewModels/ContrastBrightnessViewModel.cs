@@ -39,6 +39,10 @@ public class ContrastBrightnessViewModel(ICommandBus commandBus, DnsImage basePr
         using var copy = _basePreviewImage.CloneWithNewMat(_basePreviewImage.Mat);
         // Values are truncated toward zero, so 12.9 becomes 12 and -0.5 becomes 0.
         using var newPreview = await _commandBus.Process(new ContrastCommand(copy, (int)_contrast, (int)_brightness));
-        PreviewImage = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        var preview = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        // The replaced preview is disposed once the new one is shown, since nothing else holds it.
+        var oldPreview = PreviewImage;
+        PreviewImage = preview;
+        oldPreview.Dispose();
     }
 }

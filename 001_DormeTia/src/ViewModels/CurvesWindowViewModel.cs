@@ -140,6 +140,10 @@ public class CurvesWindowViewModel : ConfirmViewModelBase
         using var copy = _basePreviewImage.CloneWithNewMat(_basePreviewImage.Mat);
         using var newPreview = await _commandBus.Process(new CurveImageCommand(copy, null,
             new Curve(Guid.NewGuid(), "", Input.ToArray(), Output.ToArray(), null)));
-        PreviewImage = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        var preview = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        // The replaced preview is disposed once the new one is shown, since nothing else holds it.
+        var oldPreview = PreviewImage;
+        PreviewImage = preview;
+        oldPreview.Dispose();
     }
 }

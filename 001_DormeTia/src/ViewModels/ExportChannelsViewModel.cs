@@ -142,9 +142,11 @@ public class ExportChannelsViewModel : ConfirmViewModelBase
                     PreviewImages.Count);
             });
         }
-        catch
+        catch (Exception e)
         {
-            // swallow exceptions to avoid crashing the UI
+            // A failed split is reported in the preview text instead of crashing the UI.
+            PreviewText = string.Format(LocalizationManager.Instance["CommandFailed"],
+                LocalizationManager.Instance["Exportchannelstitle"], e.Message);
         }
     }
 }

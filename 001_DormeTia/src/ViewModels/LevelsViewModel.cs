@@ -53,6 +53,10 @@ public class LevelsViewModel : BasePreviewViewModel
         // The command works on a clone so the base preview stays intact for later renders.
         using var copy = _basePreviewImage.CloneWithNewMat(_basePreviewImage.Mat);
         using var newPreview = await _commandBus.Process(new LevelsCommand(copy, _blackPoint.Value, _whitePoint.Value));
-        PreviewImage = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        var preview = await newPreview.Mat.ToAvaloniaBitmapAsync();
+        // The replaced preview is disposed once the new one is shown, since nothing else holds it.
+        var oldPreview = PreviewImage;
+        PreviewImage = preview;
+        oldPreview.Dispose();
     }
 }
