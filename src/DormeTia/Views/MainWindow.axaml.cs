@@ -1,9 +1,21 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
 using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using Avalonia.Media.Immutable;
+using Avalonia.Threading;
+using DormeTia.Core.Processing;
 using DormeTia.Models;
+using DormeTia.Services;
 using DormeTia.ViewModels;
+using ReactiveUI;
 
 namespace DormeTia.Views;
 
