@@ -74,13 +74,13 @@ public class ColourGenerator : IColourGenerator
             var grayscaleValues = GetGrayscaleValuesForColumn(mat, gridSize, stepSize, columnIndex);
 
             var mean = grayscaleValues.Average();
-            // This is actually the standard deviation. The composite adds it, the min–max range
-            // and the summed step differences, all on a 0..1 scale.
-            var variance = Math.Sqrt(grayscaleValues.Average(v => Math.Pow(v - mean, 2)));
+            // The composite adds the standard deviation, the min–max range and the summed step
+            // differences, all on a 0..1 scale.
+            var standardDeviation = Math.Sqrt(grayscaleValues.Average(v => Math.Pow(v - mean, 2)));
             var range = grayscaleValues.Max() - grayscaleValues.Min();
             var smoothness = CalculateSmoothness(grayscaleValues);
 
-            var composite = variance + range + smoothness;
+            var composite = standardDeviation + range + smoothness;
 
             if (composite < smallestComposite)
             {

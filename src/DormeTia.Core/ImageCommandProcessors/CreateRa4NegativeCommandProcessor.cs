@@ -26,8 +26,8 @@ public class CreateRa4NegativeCommandProcessor : ICommandProcessor<CreateRa4Nega
         }
 
         // Create a new bitmap with color matrix for the channel offsets
-        var contrastedImage = new SKBitmap(image.Width, image.Height);
-        using (var canvas = new SKCanvas(contrastedImage))
+        var shiftedImage = new SKBitmap(image.Width, image.Height);
+        using (var canvas = new SKCanvas(shiftedImage))
         {
             using var paint = new SKPaint();
             // Color matrix for per-channel offsets
@@ -45,17 +45,17 @@ public class CreateRa4NegativeCommandProcessor : ICommandProcessor<CreateRa4Nega
         }
 
         // Replace the original image with the adjusted one
-        command.DnsImage.ReplaceMat(contrastedImage);
+        command.DnsImage.ReplaceMat(shiftedImage);
 
         // Define colours
-        var teach = SKColor.Parse("#C08040").WithAlpha(128);
+        var tint = SKColor.Parse("#C08040").WithAlpha(128);
 
         // Apply golden tones
         using (var canvas = new SKCanvas(command.DnsImage.Mat))
         {
             using var paint = new SKPaint
             {
-                Color = teach,
+                Color = tint,
             };
             // Multiply can only darken: at alpha 128 each channel moves about halfway toward its
             // product with the tint.
