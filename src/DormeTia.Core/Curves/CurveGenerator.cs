@@ -76,7 +76,7 @@ public class CurveGenerator : ICurveGenerator
         // Square cells sized from the width assume a square image; after the 2048×2048 resize,
         // each cell is 128 px.
         var cellHeight = cellWidth;
-        var samplingRate = 0.4f;
+        var samplingWindowRatio = 0.4f;
 
         var basePixelPtr = (byte*)pixmap.GetPixels().ToPointer();
         var rowBytesBase = pixmap.RowBytes;
@@ -89,10 +89,10 @@ public class CurveGenerator : ICurveGenerator
                 double totalGrayscale = 0;
                 var sampledPixelCount = 0;
 
-                var startX = (int)(xIndex * cellWidth + cellWidth * (1 - samplingRate) / 2);
-                var endX = (int)(startX + cellWidth * samplingRate);
-                var startY = (int)(yIndex * cellHeight + cellHeight * (1 - samplingRate) / 2);
-                var endY = (int)(startY + cellHeight * samplingRate);
+                var startX = (int)(xIndex * cellWidth + cellWidth * (1 - samplingWindowRatio) / 2);
+                var endX = (int)(startX + cellWidth * samplingWindowRatio);
+                var startY = (int)(yIndex * cellHeight + cellHeight * (1 - samplingWindowRatio) / 2);
+                var endY = (int)(startY + cellHeight * samplingWindowRatio);
 
                 for (var y = startY; y < endY && y < image.Height; y++)
                 {
@@ -116,7 +116,7 @@ public class CurveGenerator : ICurveGenerator
                 var averageGrayscale = sampledPixelCount > 0 ? (int)(totalGrayscale / sampledPixelCount) : 0;
                 averageGrayscaleValues.Add(averageGrayscale);
                 // The key is the row-major cell index, so it runs from 0 to 255.
-                keyList.Add(yIndex * 16 + xIndex);
+                keyList.Add(yIndex * gridSize + xIndex);
             }
         }
 

@@ -13,9 +13,7 @@ public class CropImageCommandProcessor : ICommandProcessor<CropImageCommand>
     public DnsImage Process(CropImageCommand command)
     {
         var image = command.DnsImage;
-        var originalHeight = image.Height;
-
-        var cropRect = CropCalculator.GetCropRectangle(image.Width, originalHeight, command.ScaledWidth,
+        var cropRect = CropCalculator.GetCropRectangle(image.Width, image.Height, command.ScaledWidth,
             command.ScaledHeight, command.StartX, command.StartY, command.CropWidth, command.CropHeight);
 
         var croppedImage = new SKBitmap(cropRect.Width, cropRect.Height, false);

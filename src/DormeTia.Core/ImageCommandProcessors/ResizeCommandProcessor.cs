@@ -19,7 +19,7 @@ public class ResizeCommandProcessor : ICommandProcessor<ResizeImageCommand>
 
         if(!CropCalculator.IsSameAspectRatio(sourceAspectRatio, targetAspectRatio))
         {
-            var rectToCrop = CropCalculator.GetAspectCropRect(image.Width, image.Height, sourceAspectRatio, targetAspectRatio, (CropPin)imageCommand.CropPin);
+            var rectToCrop = CropCalculator.GetAspectCropRect(image.Width, image.Height, sourceAspectRatio, targetAspectRatio, imageCommand.CropPin);
             var croppedImage = new SKBitmap(rectToCrop.Width, rectToCrop.Height, false);
 
             image.Mat.ExtractSubset(croppedImage, rectToCrop);
