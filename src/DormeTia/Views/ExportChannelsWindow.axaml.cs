@@ -22,8 +22,8 @@ public partial class ExportChannelsWindow : Window
     private void Ok_Clicked(object? sender, RoutedEventArgs e)
     {
         // Set before Close so the caller sees the flag once the dialog returns.
-        if (DataContext is ExportChannelsViewModel d)
-            d.IsConfirmed = true;
+        if (DataContext is ExportChannelsViewModel viewModel)
+            viewModel.IsConfirmed = true;
 
         Close();
     }

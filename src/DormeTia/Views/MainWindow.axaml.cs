@@ -101,13 +101,13 @@ public partial class MainWindow : Window
     {
         if (sender is ListBox listBox)
         {
-            var selectedPalette = listBox.SelectedItem as PaletteColour;
-            if (selectedPalette is not null)
+            var selectedColour = listBox.SelectedItem as PaletteColour;
+            if (selectedColour is not null)
             {
                 var vm = DataContext as MainWindowViewModel;
 
                 // Only the colour is copied from the brush, not the brush itself.
-                vm.SelectedColor = selectedPalette.ColourBrush.Color;
+                vm.SelectedColor = selectedColour.ColourBrush.Color;
 
                 // Deselect
                 Palette.SelectedItem = null;
