@@ -101,8 +101,7 @@ public class ExportChannelsViewModel : ConfirmViewModelBase
             var previews = new List<Bitmap>();
             foreach (var ch in channels)
             {
-                var p = await ch.Mat.ToAvaloniaBitmapAsync();
-                previews.Add(p);
+                previews.Add(await ch.Mat.ToAvaloniaBitmapAsync());
             }
 
             // If another update was scheduled in the meantime, dispose channels and bail out

@@ -136,9 +136,7 @@ public partial class CurvesWindow : Window
 
   private void LoadCurve()
   {
-    var dataContext = DataContext;
-
-    if (dataContext is not CurvesWindowViewModel viewModel) return;
+    if (DataContext is not CurvesWindowViewModel viewModel) return;
 
     _inputPoints = viewModel.Input
       .Select((x, i) => new Point(
