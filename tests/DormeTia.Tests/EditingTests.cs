@@ -18,7 +18,7 @@ using static DormeTia.Tests.TestProgram;
 namespace DormeTia.Tests;
 
 /// <summary>
-/// J7–J18, J22 and J27: the editing commands over a 200×100 image of four coloured quadrants.
+/// The editing commands, the history and the messages over a 200×100 image of four coloured quadrants.
 /// </summary>
 public class EditingTests
 {

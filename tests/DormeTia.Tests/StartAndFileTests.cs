@@ -9,7 +9,7 @@ using static DormeTia.Tests.TestProgram;
 namespace DormeTia.Tests;
 
 /// <summary>
-/// J1–J6: the start behind the activation check, opening, saving and the image's information.
+/// The start behind the activation check, opening, saving and the image's information.
 /// </summary>
 public class StartAndFileTests
 {

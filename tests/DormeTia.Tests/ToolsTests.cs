@@ -22,7 +22,7 @@ using static DormeTia.Tests.TestProgram;
 namespace DormeTia.Tests;
 
 /// <summary>
-/// J19–J21 and J23–J26: charts, channel export, presets, palette, theme, about and updates.
+/// Charts, channel export, presets, palette, theme, about and updates.
 /// </summary>
 public class ToolsTests
 {
