@@ -252,6 +252,11 @@ public class EditingTests
         Near(new SKColor(10, 20, 30), At(program, 0, 0));
         Near(Red, At(program, 20, 20));
         Entry(program, "Menu_Border", typeof(AddBorderCommand));
+
+        // An emptied percentage field adds no border.
+        await program.RunDialog<BorderViewModel>(program.ViewModel.BorderCommand, async _ =>
+            (await program.Dialog<BorderWindow>()).GetVisualDescendants().OfType<TextBox>().Single().Text = "");
+        Assert.Equal((240, 140, 2), (program.Shown.Width, program.Shown.Height, program.ViewModel.HistoryItems.Count));
     }
 
     [AvaloniaFact]
